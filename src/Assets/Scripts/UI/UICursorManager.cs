@@ -1,0 +1,66 @@
+using Mirror;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class UICursorManager : NetworkBehaviour
+{
+    public PlayerCursor CursorTemplate;
+    Dictionary<Player, PlayerCursor> cursors = new();
+
+    public readonly SyncList<string> players = new();
+
+    public static UICursorManager instance;
+
+    private void Awake()
+    {
+        instance = this;
+    }
+
+    public override void OnStartClient()
+    {
+        CursorTemplate.gameObject.SetActive(false);
+        print(NetworkClient.connection.address);
+
+        players.Callback += OnPlayerListUpdate;
+
+        for (int i = 0; i < players.Count; i++)
+        {
+            OnPlayerListUpdate(SyncList<string>.Operation.OP_ADD, i, "", players[i]);
+        }
+    }
+
+    public void AddPlayer(Player p)
+    {
+        players.Add(p.Username);
+    }
+
+    [Command]
+    public void Cmd_RemovePlayer(string name)
+    {
+        players.Remove(name);
+    }
+
+    [Client]
+    void Client_AddPlayer(string p)
+    {
+        Player player = Player.Find(p);
+
+        PlayerCursor newCursor = Instantiate(CursorTemplate.gameObject, transform).GetComponent<PlayerCursor>();
+        newCursor.gameObject.SetActive(true);
+        newCursor.Init(player);
+
+        cursors.Add(player, newCursor);
+    }
+
+    [Client]
+    void Client_RemovePlayer(string p)
+    {
+        Player player = Player.Find(p);
+
+        if (player != null && cursors.ContainsKey(player))
+        {
+            Destroy(cursors[player].gameObject);
+            cursors.Remove(player);
+        }
+    }
+}
