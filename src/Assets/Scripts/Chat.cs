@@ -32,6 +32,11 @@ public partial class ChatService : NetworkBehaviour
         foreach(string message in GlobalChatLogs) ReceiveMessage(message, false);
     }
 
+    void ChatLogUpdate(SyncList<string>.Operation op, int index, string oldItem, string newItem)
+    {
+        if (op == SyncList<string>.Operation.OP_ADD) ReceiveMessage(newItem);
+    }
+
     void ReceiveMessage(string message, bool fx = true)
     {
         chatLogs.Add(message);

@@ -12,6 +12,13 @@ public class PlayerPermissions
 }
 
 [Serializable]
+public class PlayerSpecificPermissions
+{
+    public string playerName;
+    public PlayerPermissions permissions;
+}
+
+[Serializable]
 public class PermissionSettings
 {
     public PlayerPermissions defaultPermissions;

@@ -113,9 +113,10 @@ public class Player : NetworkBehaviour
     [Command]
     void Cmd_InitPlayer(string username, Color color)
     {
-        NetworkUsername = username;
-        NetworkPlayerColor = color;
-        Networkpermissions = PermissionManager.GetPlayerPermissions(username);
+        Username = username;
+        PlayerColor = color;
+        permissions = PermissionManager.GetPlayerPermissions(username);
+        UICursorManager.instance.AddPlayer(this);
 
         ChatService.instance.Target_SendMessageToClient(connectionToClient, $"Welcome to the server, {username}!");
         ChatService.instance.SendToEveryoneExcept(connectionToClient, $"{username} joined the server");
@@ -124,7 +125,7 @@ public class Player : NetworkBehaviour
     [Command]
     void Cmd_UpdatePosition(Vector2 pos)
     {
-        NetworkPosition = pos;
+        Position = pos;
     }
 
 

@@ -106,8 +106,8 @@ public class World : NetworkBehaviour
     public override void OnStartServer()
     {
         // Load the world size into the server via sync vars
-        NetworkworldWidth = ServerSettings.settings.terrainGen.worldWidth;
-        NetworkworldHeight = ServerSettings.settings.terrainGen.worldHeight;
+        worldWidth = ServerSettings.settings.terrainGen.worldWidth;
+        worldHeight = ServerSettings.settings.terrainGen.worldHeight;
 
         LoadWorld();
 

@@ -29,6 +29,12 @@ public partial class UICursorManager : NetworkBehaviour
         }
     }
 
+    void OnPlayerListUpdate(SyncList<string>.Operation op, int index, string oldItem, string newItem)
+    {
+        if (op == SyncList<string>.Operation.OP_ADD) Client_AddPlayer(newItem);
+        else if (op == SyncList<string>.Operation.OP_REMOVEAT) Client_RemovePlayer(oldItem);
+    }
+
     public void AddPlayer(Player p)
     {
         players.Add(p.Username);

@@ -86,6 +86,13 @@ public struct WorldData
     }
 }
 
+[Serializable]
+public class UserData
+{
+    public string name;
+    public Color color;
+}
+
 public static class User
 {
     public static UserData data { get; private set; }
