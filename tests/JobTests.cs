@@ -173,10 +173,11 @@ public class JobTests
         using var game = new Game(permissions: "{\"defaultPermissions\":{\"placeBlocks\":false,\"breakBlocks\":false}}");
         game.Play("host", "wait 0.2");
         for (int i = 0; i < 3; i++) game.Play("mouse 3 35", "press Mouse1", "press Mouse1", "mouse 0 15", "press Mouse0");
-        string log = game.Play("wait 0", "show").Split('\n').Single(l => l.StartsWith("text ActivityLog"));
+        string[] lines = game.Play("wait 0", "show").Split('\n').Single(l => l.StartsWith("text ActivityLog")).Trim().Split(" / ")[1..];
 
-        Assert.Equal(5, log.Split("permission").Length - 1);
-        Assert.EndsWith("break blocks.</color>", log.Trim());
+        Assert.Equal(5, lines.Length);
+        Assert.All(lines.Zip(lines[1..]), pair => Assert.NotEqual(pair.First, pair.Second));
+        Assert.EndsWith("break blocks.</color>", lines[^1]);
         Assert.DoesNotContain("text ActivityLog", game.Play("wait 5.1", "show"));
     }
 

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Sockets;
 using Mirror.SimpleWeb;
 using UnityEngine;
@@ -38,7 +37,7 @@ namespace Mirror
 
     public class SyncList<T> : IEnumerable<T>
     {
-        public enum Operation : byte { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVEAT, OP_SET }
+        public enum Operation : byte { OP_ADD, OP_REMOVEAT }
 
         readonly List<T> items = new();
         public event Action<Operation, int, T, T> Callback;

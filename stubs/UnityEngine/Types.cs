@@ -34,7 +34,7 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float width, height;
+        public float height;
     }
 
     public static class ColorUtility
@@ -114,7 +114,7 @@ namespace UnityEngine
             : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Confined }
 
     public static class Cursor
     {
@@ -146,7 +146,7 @@ namespace UnityEngine
 
     public class AudioSource : Component
     {
-        public float spatialBlend = 1;
+        public float spatialBlend;
         public void PlayOneShot(AudioClip clip) => Debug.Log($"Sound: {clip?.name}");
     }
 

@@ -34,7 +34,7 @@ public partial class ChatService : NetworkBehaviour
 
     void ChatLogUpdate(SyncList<string>.Operation op, int index, string oldItem, string newItem)
     {
-        if (op == SyncList<string>.Operation.OP_ADD) ReceiveMessage(newItem);
+        if(op == SyncList<string>.Operation.OP_ADD) ReceiveMessage(newItem);
     }
 
     void ReceiveMessage(string message, bool fx = true)
