@@ -81,7 +81,7 @@ namespace UnityEngine
                 done.Complete();
             }
 
-            MonoBehaviour[] live = Live().SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray();
+            MonoBehaviour[] live = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (MonoBehaviour b in live)
             {
                 if (b.started || !b || !b.gameObject.activeInHierarchy) continue;
@@ -105,7 +105,7 @@ namespace UnityEngine
         // Unity calls OnApplicationQuit, then the whole scene goes.
         public static void Quit()
         {
-            foreach (MonoBehaviour b in Live().SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray()) Call(b, "OnApplicationQuit");
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>()) Call(b, "OnApplicationQuit");
             foreach (GameObject g in objects) Kill(g);
             objects.Clear();
             loading = null;

@@ -24,9 +24,11 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) => ((GameObject)target).keep = true;
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => Found<T>().FirstOrDefault();
 
-        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Live().SelectMany(g => g.components).OfType<T>().ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => Found<T>().ToArray();
+
+        static IEnumerable<T> Found<T>() => Engine.Live().SelectMany(g => g.components).OfType<T>();
     }
 
     public sealed class GameObject : Object
