@@ -56,7 +56,9 @@ public class JobTests
     public void DisconnectGoesBackToTheMenu()
     {
         using var game = new Game();
-        game.Play("host", "wait 0.5", "disconnect", "wait 0.2");
+        game.Play("host", "wait 0.5", "disconnect", "wait 0");
+        Assert.DoesNotContain("PlayerCursor(Clone)", game.Play("show"));  // a cursor goes with its player
+        game.Play("wait 0.2");
         string shown = game.Play("show");
 
         Assert.Contains("AddressField: [localhost]", shown);

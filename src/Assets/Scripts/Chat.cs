@@ -57,11 +57,9 @@ public partial class ChatService : NetworkBehaviour
 
 
 
-    [Command(requiresAuthority = false)]
-    public void SendPlayerMessage(string playerName, string content)
+    [Server]
+    public void SendPlayerMessage(Player player, string content)
     {
-        Player player = Player.Find(playerName);
-
         if(player.permissions.sendChatMessage)
         {
             SendMessage($"<color=#{ColorUtility.ToHtmlStringRGB(player.PlayerColor)}><{player.Username}> {content}</color>");

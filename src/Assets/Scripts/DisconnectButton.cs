@@ -5,7 +5,7 @@ public class DisconnectButton : MonoBehaviour
 {
     public void Disconnect()
     {
-        if(NetworkServer.active)
+        if(NetworkServer.active && !NetworkClient.isHostClient)
         {
             FindObjectOfType<NetworkManager>().StopServer();
         }

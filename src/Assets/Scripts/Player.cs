@@ -128,6 +128,15 @@ public class Player : NetworkBehaviour
         Position = pos;
     }
 
+    [Command]
+    void Cmd_PlaceBlock(string blockName, BlockCoords coords) => World.instance.PlaceBlock(this, blockName, coords);
+
+    [Command]
+    void Cmd_DestroyBlock(BlockCoords coords) => World.instance.DestroyBlock(this, coords);
+
+    [Command]
+    public void Cmd_SendChatMessage(string content) => ChatService.instance.SendPlayerMessage(this, content);
+
 
 
 
@@ -176,7 +185,7 @@ public class Player : NetworkBehaviour
                     if(block)
                     {
                        // We can only break the block when "break blocks" permission is true
-                       if(permissions.breakBlocks) World.instance.DestroyBlock(this.Username, block.coordinates);
+                       if(permissions.breakBlocks) Cmd_DestroyBlock(block.coordinates);
                        else UIActivityLog.AddLog("You don't have permission to break blocks.", Color.red);
                     };
                 }
@@ -190,7 +199,7 @@ public class Player : NetworkBehaviour
                     if(permissions.placeBlocks)
                     {
                         // yep we cant place when theres already one there so don't even bother too
-                        if(!World.instance.GetBlock(coords)) World.instance.PlaceBlock(this.Username, block.name, coords);
+                        if(!World.instance.GetBlock(coords)) Cmd_PlaceBlock(block.name, coords);
                     }
 
                     else UIActivityLog.AddLog("You don't have permission to place blocks.", Color.red);

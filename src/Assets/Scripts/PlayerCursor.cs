@@ -24,6 +24,7 @@ public class PlayerCursor : MonoBehaviour
             if(player == null)
             {
                 UICursorManager.instance.Cmd_RemovePlayer(pName);
+                Destroy(gameObject);
                 return;
             }
 

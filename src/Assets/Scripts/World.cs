@@ -164,20 +164,20 @@ public class World : NetworkBehaviour
     #endregion
 
     #region Block Editing
-    [Command(requiresAuthority = false)]
-    public void PlaceBlock(string player, string blockName, BlockCoords coords)
+    [Server]
+    public void PlaceBlock(Player player, string blockName, BlockCoords coords)
     {
-        if (!serverBlocks.ContainsKey(coords) && ValidCoords(coords) && Player.Find(player).permissions.placeBlocks)
+        if (!serverBlocks.ContainsKey(coords) && ValidCoords(coords) && player.permissions.placeBlocks)
         {
             serverBlocks.Add(coords, blockName);
             ClientRpc_SyncWorld(WorldSyncOperation.Place, blockName, coords);
         }
     }
 
-    [Command(requiresAuthority = false)]
-    public void DestroyBlock(string player, BlockCoords coords)
+    [Server]
+    public void DestroyBlock(Player player, BlockCoords coords)
     {
-        if (serverBlocks.ContainsKey(coords) && ValidCoords(coords) && Player.Find(player).permissions.breakBlocks)
+        if (serverBlocks.ContainsKey(coords) && ValidCoords(coords) && player.permissions.breakBlocks)
         {
             serverBlocks.Remove(coords);
             ClientRpc_SyncWorld(WorldSyncOperation.Destroy, "", coords);

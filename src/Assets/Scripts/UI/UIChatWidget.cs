@@ -96,7 +96,7 @@ public class UIChatWidget : MonoBehaviour
 
             if (showing && Input.GetKeyDown(KeyCode.Return) && !string.IsNullOrEmpty(MessageField.text))
             {
-                ChatService.instance.SendPlayerMessage(Player.GetLocal().Username, MessageField.text);
+                Player.GetLocal().Cmd_SendChatMessage(MessageField.text);
                 MessageField.text = "";
                 MessageField.ActivateInputField();
             }

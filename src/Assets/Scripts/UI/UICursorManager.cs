@@ -40,7 +40,7 @@ public partial class UICursorManager : NetworkBehaviour
         players.Add(p.Username);
     }
 
-    [Command]
+    [Command(requiresAuthority = false)]
     public void Cmd_RemovePlayer(string name)
     {
         players.Remove(name);
