@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
-public partial class ChatService : NetworkBehaviour
+public class ChatService : NetworkBehaviour
 {
     readonly SyncList<string> GlobalChatLogs = new SyncList<string>();
 

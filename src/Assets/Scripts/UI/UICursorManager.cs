@@ -2,7 +2,7 @@ using Mirror;
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class UICursorManager : NetworkBehaviour
+public class UICursorManager : NetworkBehaviour
 {
     public PlayerCursor CursorTemplate;
     Dictionary<Player, PlayerCursor> cursors = new();
