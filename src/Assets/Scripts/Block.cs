@@ -61,8 +61,7 @@ public class Block : MonoBehaviour {
     {
         if (Exists(blockName))
         {
-            Block block = GameObject.Instantiate(Block.Load(blockName).gameObject).GetComponent<Block>();
-            return block;
+            return Instantiate(Load(blockName).gameObject).GetComponent<Block>();
         }
 
         return null;
