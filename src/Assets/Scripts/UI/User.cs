@@ -68,14 +68,14 @@ public struct WorldData
         {
             blockData.Add(new BlockData(kvp.Value, kvp.Key));
         }
-        WorldData genner = new()
+        WorldData world = new()
         {
             terrainSeed = seed,
             blocks = blockData.ToArray()
         };
         filePath = savePath;
-        genner.Save();
-        return genner;
+        world.Save();
+        return world;
     }
 
     public bool Save()
