@@ -8,12 +8,12 @@ public class PlayerCursor : MonoBehaviour
 
     private bool init = false;
     private Player player;
-    private string pName;
+    private string playerName;
 
     public void Init(Player p)
     {
         player = p;
-        pName = p.Username;
+        playerName = p.Username;
         init = true;
     }
 
@@ -23,7 +23,7 @@ public class PlayerCursor : MonoBehaviour
         {
             if(player == null)
             {
-                UICursorManager.instance.Cmd_RemovePlayer(pName);
+                UICursorManager.instance.Cmd_RemovePlayer(playerName);
                 Destroy(gameObject);
                 return;
             }

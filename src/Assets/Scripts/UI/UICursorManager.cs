@@ -41,15 +41,15 @@ public class UICursorManager : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void Cmd_RemovePlayer(string name)
+    public void Cmd_RemovePlayer(string playerName)
     {
-        players.Remove(name);
+        players.Remove(playerName);
     }
 
     [Client]
-    void Client_AddPlayer(string p)
+    void Client_AddPlayer(string playerName)
     {
-        Player player = Player.Find(p);
+        Player player = Player.Find(playerName);
 
         PlayerCursor newCursor = Instantiate(CursorTemplate.gameObject, transform).GetComponent<PlayerCursor>();
         newCursor.gameObject.SetActive(true);
@@ -59,9 +59,9 @@ public class UICursorManager : NetworkBehaviour
     }
 
     [Client]
-    void Client_RemovePlayer(string p)
+    void Client_RemovePlayer(string playerName)
     {
-        Player player = Player.Find(p);
+        Player player = Player.Find(playerName);
 
         if (player != null && cursors.ContainsKey(player))
         {
