@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules that the jobs rest on.
+// The rules under play: the terrain and the world file, where a block may go, and permissions.
 public class RuleTests
 {
     [Fact]

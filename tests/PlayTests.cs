@@ -8,8 +8,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// One test a job of DESIGN.md, played through the launcher's scenes and typed lines.
-public class JobTests
+// One test for each thing a player does in the game, played through the launcher's scenes and typed lines.
+public class PlayTests
 {
     const string Ann = "name Ann";
 
